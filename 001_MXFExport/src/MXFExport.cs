@@ -704,11 +704,11 @@ namespace MXFExport
           for ( ; i < last; i++ )
           {
             Point2d start = profile[i - 1];
-            Point2d end = profile[i];
-            double lineLen = start.DistanceTo( end );
+            Point2d end2 = profile[i];
+            double lineLen = start.DistanceTo( end2 );
             if ( AreVeryClose( lineLen, mxfDoor.Width ) )
             {
-              Point2d midPoint = new Point2d( (start.X + end.X) / 2, (start.Y + end.Y) / 2 );
+              Point2d midPoint = new Point2d( (start.X + end2.X) / 2, (start.Y + end2.Y) / 2 );
               if ( AreVeryClose( midPoint.X, doorX ) )
               {
                 // The higher index is removed first, so the lower index still points to the
