@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -90,22 +91,23 @@ namespace RenviNix.MXF
 				}
 
 				PropertyInfo[] properties = value.GetType().GetProperties();
-				foreach (PropertyInfo property in properties)
+				object[] values = properties.Select(p => p.GetValue(value)).ToArray();
+				for (int i = 0; i < properties.Length; i++)
 				{
-					object propertyValue = property.GetValue(value);
-					if (property.Name != "Id" && IsSimple(propertyValue))
+					if (properties[i].Name != "Id" && IsSimple(values[i]))
 					{
-						writer.WriteAttributeString(property.Name, Format(propertyValue));
+						writer.WriteAttributeString(properties[i].Name, Format(values[i]));
 					}
-					else if (IsHeldRef(property, propertyValue))
+					else if (IsHeldRef(properties[i], values[i]))
 					{
-						writer.WriteAttributeString(property.Name, Format(((Item)propertyValue).Id));
+						writer.WriteAttributeString(properties[i].Name, Format(((Item)values[i]).Id));
 					}
 				}
 
-				foreach (PropertyInfo property in properties)
+				for (int i = 0; i < properties.Length; i++)
 				{
-					object propertyValue = property.GetValue(value);
+					PropertyInfo property = properties[i];
+					object propertyValue = values[i];
 					if (propertyValue == null || IsSimple(propertyValue) || IsHeldRef(property, propertyValue))
 					{
 						continue;

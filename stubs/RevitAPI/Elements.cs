@@ -64,9 +64,12 @@ namespace Autodesk.Revit.DB
       return new ElementId(m_elements.Count);
     }
 
+    /// <summary>
+    /// An element's id is its place in the store, counted from 1.
+    /// </summary>
     public Element GetElement(ElementId id)
     {
-      return m_elements.FirstOrDefault(e => e.Id == id);
+      return id != null && id.IntegerValue >= 1 && id.IntegerValue <= m_elements.Count ? m_elements[id.IntegerValue - 1] : null;
     }
 
     public Element GetElement(Reference reference) { return GetElement(reference.ElementId); }
