@@ -102,7 +102,8 @@ namespace MXFExport.Tests
       Assert.Equal( new[] { "Unknown Material", "Timber" }, components.Select( c => (string)Referenced( root, c, "ComponentStyleRef" ).Attribute( "Name" ) ) );
 
       XElement roof = Building( root, 1 ).Element( "Roofs" ).Elements( "Surface" ).Single();
-      Assert.Equal( new[] { "0,0,6.3703", "6.096,0,6.3703", "6.096,4.572,6.3703", "0,4.572,6.3703" }, Points( roof.Element( "Polygon" ) ) );
+      // On level 2 (3.048 m): Z is measured from the level, like the other elements'.
+      Assert.Equal( new[] { "0,0,3.3223", "6.096,0,3.3223", "6.096,4.572,3.3223", "0,4.572,3.3223" }, Points( roof.Element( "Polygon" ) ) );
 
       XElement postFrame = level1.Descendants( "BuildingFrame" ).Single();
       XElement post = Referenced( root, postFrame, "FrameRef" );
@@ -113,6 +114,22 @@ namespace MXFExport.Tests
       Assert.Equal( new[] { "-0.3048,-0.3048,-3.048", "0,0,0" }, new[] { Attr( postMember, "Min" ), Attr( postMember, "Max" ) } );
       XElement beam = Referenced( root, Building( root, 1 ).Descendants( "BuildingFrame" ).Single(), "FrameRef" );
       Assert.Equal( new[] { "Beam1", "Beam", "Timber Beam: 50x100" }, new[] { (string)beam.Attribute( "Name" ), (string)beam.Attribute( "Type" ), (string)beam.Descendants( "FrameMember" ).Single().Attribute( "Name" ) } );
+    }
+
+    [Fact]
+    public void ZeroSizedPostOrBeamIsSkippedAndTheFramesAfterItStillExport()
+    {
+      Model model = new Model( "model.rvt" );
+      XYZ post = new XYZ( 10, 3, 0 ), beam = new XYZ( 0, 3, 10 );
+      model.AddFrame( "Flat Column", "0x100", BuiltInCategory.OST_Columns, StructuralType.Column, post, new XYZ( -0.5, 0, 0 ), new XYZ( 0.5, 0, 10 ) ).LevelId = model.Level1.Id;
+      model.AddFrame( "Timber Column", "100x100", BuiltInCategory.OST_Columns, StructuralType.Column, post, new XYZ( -0.5, -0.5, 0 ), new XYZ( 0.5, 0.5, 10 ) ).LevelId = model.Level1.Id;
+      model.AddFrame( "Flat Beam", "50x0", BuiltInCategory.OST_StructuralFraming, StructuralType.Beam, beam, new XYZ( 0, -0.25, 0 ), new XYZ( 20, 0.25, 0 ) ).LevelId = model.Level2.Id;
+      model.AddFrame( "Timber Beam", "50x100", BuiltInCategory.OST_StructuralFraming, StructuralType.Beam, beam, new XYZ( 0, -0.25, -1 ), new XYZ( 20, 0.25, 0 ) ).LevelId = model.Level2.Id;
+
+      XElement root = Export( model );
+
+      var names = Enumerable.Range( 0, 2 ).Select( b => string.Join( " ", Building( root, b ).Descendants( "BuildingFrame" ).Select( f => (string)Referenced( root, f, "FrameRef" ).Attribute( "Name" ) ) ) );
+      Assert.Equal( new[] { "Post1 Post2", "Beam1 Beam2" }, names );
     }
 
     [Fact]

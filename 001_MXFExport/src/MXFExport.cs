@@ -86,7 +86,10 @@ namespace MXFExport
       // On cancel nothing is written and Revit receives Cancelled.
       if ( GetExportFileName( out baseName ) )
       {
-        ProcessLevels( baseName );
+        if ( !ProcessLevels( baseName ) )
+        {
+          return Result.Failed;
+        }
         MessageBox.Show( "Export to MXF is complete.", "MXF Export" );
         return Result.Succeeded;
       }
@@ -122,9 +125,8 @@ namespace MXFExport
       if ( result == DialogResult.OK )
       {
         string tempFileName = FilePicker.FileName;
-        // The extension is removed because ProcessLevels appends ".mxf" again. The check is
-        // case-sensitive, so a name ending in ".MXF" keeps its suffix and gains a second one.
-        if ( tempFileName.EndsWith( ".mxf" ) )
+        // The extension, in any case, is removed because ProcessLevels appends ".mxf" again.
+        if ( tempFileName.EndsWith( ".mxf", StringComparison.OrdinalIgnoreCase ) )
         {
           tempFileName = tempFileName.Remove( tempFileName.Length - 4 );
         }
@@ -144,10 +146,12 @@ namespace MXFExport
     /// Each Revit level becomes one exchange building plus one reference level, both named after
     /// the level, with the elevation in metres. Element exports catch their own exceptions per
     /// element, so one bad element shows a message box and the rest of the level still exports.
+    /// Returns true only when the file was written.
     /// </summary>
-    public void ProcessLevels( string jobName )
+    public bool ProcessLevels( string jobName )
     {
       List<Level> levels = GetAllLevels();
+      bool written = false;
 
       try
       {
@@ -183,6 +187,7 @@ namespace MXFExport
         try
         {
           MXFFactory.WriteDocumentToFile( fileName, MXFDoc, true, WriteEncrypted );
+          written = true;
         }
         catch ( Exception ex )
         {
@@ -196,6 +201,7 @@ namespace MXFExport
       // The trace file is closed even when the export failed, because both exception paths fall
       // through to here.
       TraceFile.Close();
+      return written;
     }
 
     public List<Level> GetAllLevels()
@@ -344,7 +350,7 @@ namespace MXFExport
                 for ( int i = loop.Size - 1; i >= 0; i-- )
                 {
                   IList<XYZ> pts = loop[i].Tessellate();
-                  if ( floorPts.Count == 0 || !floorPts.Last().IsAlmostEqualTo( pts.First() ) )
+                  if ( floorPts.Count == 0 || !floorPts.Last().IsAlmostEqualTo( pts.First() * m_scaleFactor ) )
                   {
                     floorPts.Add( pts.First() * m_scaleFactor );
                   }
@@ -469,7 +475,7 @@ namespace MXFExport
 
               if ( depth == 0 || width == 0 )
               {
-                return;
+                continue;
               }
 
               RenviNix.MXF.Frame frame = MXFDoc.Frames.CreateItem();
@@ -545,7 +551,7 @@ namespace MXFExport
 
               if ( depth == 0 || width == 0 || height == 0 )
               {
-                return;
+                continue;
               }
 
               RenviNix.MXF.Frame mxfFrame = MXFDoc.Frames.CreateItem();
@@ -1508,12 +1514,12 @@ namespace MXFExport
     }
 
     /// <summary>
-    /// This is the bounding box span along the wall-plane X axis. It uses the active view, so the
-    /// result depends on that view's visibility of the window.
+    /// This is the bounding box span along the wall-plane X axis. It uses the active view's box,
+    /// else the model box when the window is not visible in that view.
     /// </summary>
     float GetWindowWidth( FamilyInstance window, Matrix4 trans )
     {
-      BoundingBoxXYZ box = window.get_BoundingBox( m_commandData.Application.ActiveUIDocument.Document.ActiveView );
+      BoundingBoxXYZ box = window.get_BoundingBox( m_commandData.Application.ActiveUIDocument.Document.ActiveView ) ?? window.get_BoundingBox( null );
       Vector4 mins = new Vector4( box.Min );
       mins = trans.Transform( mins );
       Vector4 maxs = new Vector4( box.Max );
@@ -1524,7 +1530,7 @@ namespace MXFExport
 
     float GetWindowHeight( FamilyInstance window, Matrix4 trans )
     {
-      BoundingBoxXYZ box = window.get_BoundingBox( m_commandData.Application.ActiveUIDocument.Document.ActiveView );
+      BoundingBoxXYZ box = window.get_BoundingBox( m_commandData.Application.ActiveUIDocument.Document.ActiveView ) ?? window.get_BoundingBox( null );
       Vector4 mins = new Vector4( box.Min );
       mins = trans.Transform( mins );
       Vector4 maxs = new Vector4( box.Max );
@@ -1726,9 +1732,10 @@ namespace MXFExport
                         {
                           // Points are lowered by the Z part of coreOffset along the face normal,
                           // so the surface sits at the core rather than the outer skin. The offset
-                          // is in feet and is applied before scaling.
+                          // is in feet and is applied before scaling. Z is made relative to the
+                          // level, which the building already carries.
                           double offset = (largestFace.FaceNormal.Normalize() * coreOffset).Z;
-                          surface.Polygon.AddItem( new Point3d( pt.X * m_scaleFactor, pt.Y * m_scaleFactor, (pt.Z - offset) * m_scaleFactor ) );
+                          surface.Polygon.AddItem( new Point3d( pt.X * m_scaleFactor, pt.Y * m_scaleFactor, (pt.Z - offset - level.Elevation) * m_scaleFactor ) );
                         }
                       }
                     }

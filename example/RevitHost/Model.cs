@@ -102,7 +102,7 @@ namespace RevitHost
       return opening;
     }
 
-    FamilyInstance AddFrame(string family, string type, BuiltInCategory category, StructuralType structuralType, XYZ origin, XYZ min, XYZ max)
+    public FamilyInstance AddFrame(string family, string type, BuiltInCategory category, StructuralType structuralType, XYZ origin, XYZ min, XYZ max)
     {
       FamilySymbol symbol = new FamilySymbol(Document) { FamilyName = family, Name = type };
       FamilyInstance frame = new FamilyInstance(Document, symbol) { StructuralType = structuralType, Category = Document.Settings.Categories[category] };
