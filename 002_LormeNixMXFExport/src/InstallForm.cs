@@ -178,6 +178,7 @@ namespace LormeNix.MXFExport
       // 
       // comboBox_RevitInstalls
       // 
+      this.comboBox_RevitInstalls.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
       this.comboBox_RevitInstalls.FormattingEnabled = true;
       this.comboBox_RevitInstalls.Location = new System.Drawing.Point(116, 39);
       this.comboBox_RevitInstalls.Name = "comboBox_RevitInstalls";
