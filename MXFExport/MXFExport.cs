@@ -441,7 +441,7 @@ namespace MXFExport
           // provides the level.
           if ( postLevel == null )
           {
-            Parameter param = post.get_Parameter( (BuiltInParameter)(BuiltInParameterEx.SCHEDULE_BASE_LEVEL_PARAM) );
+            Parameter param = post.get_Parameter( BuiltInParameter.SCHEDULE_BASE_LEVEL_PARAM );
             postLevel = (post.Document.GetElement( param.AsElementId() ) as Level);
           }
 
@@ -521,7 +521,7 @@ namespace MXFExport
           Level beamLevel = (beam.Document.GetElement( beam.LevelId ) as Level);
           if ( beamLevel == null )
           {
-            Parameter param = beam.get_Parameter( (BuiltInParameter)(BuiltInParameterEx.SCHEDULE_BASE_LEVEL_PARAM) );
+            Parameter param = beam.get_Parameter( BuiltInParameter.SCHEDULE_BASE_LEVEL_PARAM );
             beamLevel = (beam.Document.GetElement( param.AsElementId() ) as Level);
           }
 
@@ -669,13 +669,13 @@ namespace MXFExport
           Door mxfDoor = new Door( document );
           // Only the type-level width and height are read here. If a parameter is absent, that
           // dimension keeps the Door's default value.
-          Parameter widthParam = door.Symbol.get_Parameter( (BuiltInParameter)BuiltInParameterEx.ALL_MODEL_FAMILY_WIDTH_PARAM );
+          Parameter widthParam = door.Symbol.get_Parameter( BuiltInParameter.ALL_MODEL_FAMILY_WIDTH_PARAM );
           if ( widthParam != null )
           {
             double width = widthParam.AsDouble();
             mxfDoor.Width = (float)width * m_scaleFactor;
           }
-          Parameter heightParam = door.Symbol.get_Parameter( (BuiltInParameter)BuiltInParameterEx.ALL_MODEL_FAMILY_HEIGHT_PARAM );
+          Parameter heightParam = door.Symbol.get_Parameter( BuiltInParameter.ALL_MODEL_FAMILY_HEIGHT_PARAM );
           if ( heightParam != null )
           {
             double height = heightParam.AsDouble();
@@ -768,7 +768,7 @@ namespace MXFExport
       WallUsageType usageType = WallUsageType.Interior;
       ElementId typeId = arWall.GetTypeId();
       Element wallType = m_doc.GetElement( typeId );
-      Parameter usageParam = wallType.get_Parameter( (BuiltInParameter)BuiltInParameterEx.FUNCTION_PARAM );
+      Parameter usageParam = wallType.get_Parameter( BuiltInParameter.FUNCTION_PARAM );
       switch ( usageParam.AsInteger() )
       {
         case 0:
@@ -813,7 +813,7 @@ namespace MXFExport
 
       ElementId typeId = arWall.GetTypeId();
       Element wallType = m_doc.GetElement( typeId );
-      Parameter usageParam = wallType.get_Parameter( (BuiltInParameter)BuiltInParameterEx.FUNCTION_PARAM );
+      Parameter usageParam = wallType.get_Parameter( BuiltInParameter.FUNCTION_PARAM );
       int type = usageParam.AsInteger();
       bool isInteriorWall = true;
       if ( type == 1 || type == 2 || type == 4 )
@@ -1427,10 +1427,10 @@ namespace MXFExport
 
             Door mxfDoor = new Door( document );
             mxfDoor.Width = MXFExportHelper.GetOpeningDimensionFromParameters( door,
-                (BuiltInParameter)BuiltInParameterEx.ALL_MODEL_FAMILY_WIDTH_PARAM, (BuiltInParameter)BuiltInParameterEx.ALL_MODEL_INSTANCE_WIDTH_PARAM );
+                BuiltInParameter.ALL_MODEL_FAMILY_WIDTH_PARAM, BuiltInParameter.ALL_MODEL_INSTANCE_WIDTH_PARAM );
 
             mxfDoor.Height = MXFExportHelper.GetOpeningDimensionFromParameters( door, 
-                (BuiltInParameter)BuiltInParameterEx.ALL_MODEL_FAMILY_HEIGHT_PARAM, (BuiltInParameter)BuiltInParameterEx.ALL_MODEL_INSTANCE_HEIGHT_PARAM );
+                BuiltInParameter.ALL_MODEL_FAMILY_HEIGHT_PARAM, BuiltInParameter.ALL_MODEL_INSTANCE_HEIGHT_PARAM );
 
             // The opening profile is a rectangle listed as "w,h 0,h 0,0 w,0". For example, width
             // 0.9 and height 2.1 give "0.9,2.1 0,2.1 0,0 0.9,0".
@@ -1475,9 +1475,9 @@ namespace MXFExport
             Window mxfWindow = new Window( document );
 
             float width = MXFExportHelper.GetOpeningDimensionFromParameters( window,
-                (BuiltInParameter)BuiltInParameterEx.ALL_MODEL_FAMILY_WIDTH_PARAM, (BuiltInParameter)BuiltInParameterEx.ALL_MODEL_INSTANCE_WIDTH_PARAM );
+                BuiltInParameter.ALL_MODEL_FAMILY_WIDTH_PARAM, BuiltInParameter.ALL_MODEL_INSTANCE_WIDTH_PARAM );
             float height = MXFExportHelper.GetOpeningDimensionFromParameters( window, 
-                (BuiltInParameter)BuiltInParameterEx.ALL_MODEL_FAMILY_HEIGHT_PARAM, (BuiltInParameter)BuiltInParameterEx.ALL_MODEL_INSTANCE_HEIGHT_PARAM );
+                BuiltInParameter.ALL_MODEL_FAMILY_HEIGHT_PARAM, BuiltInParameter.ALL_MODEL_INSTANCE_HEIGHT_PARAM );
 
             // If only one dimension is found, the other copies it. If both are missing, the
             // window's bounding box in the active view is measured in wall-plane coordinates.

@@ -11,9 +11,6 @@ namespace Autodesk.Revit.DB
 {
   public enum BuiltInCategory { OST_Walls, OST_Floors, OST_Roofs, OST_RoofSoffit, OST_Doors, OST_Windows, OST_Columns, OST_StructuralColumns, OST_StructuralFraming }
 
-  /// <summary>
-  /// Names and values match MXFExport's BuiltInParameterEx.
-  /// </summary>
   public enum BuiltInParameter
   {
     SCHEDULE_BASE_LEVEL_PARAM = 1,
