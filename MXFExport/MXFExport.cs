@@ -68,7 +68,7 @@ namespace MXFExport
     Matrix4 m_to2DMatrix;
     Matrix4 m_moveToOriginMatrix;
     /// <summary>
-    /// This is a uniform scale by m_scaleFactor. Composed last in Comuter3DTo2DMatrix, it makes the
+    /// This is a uniform scale by m_scaleFactor. Composed last in Compute3DTo2DMatrix, it makes the
     /// wall-plane profile come out in metres.
     /// </summary>
     Matrix4 m_scaleMatrix = new Matrix4(m_scaleFactor);
@@ -263,7 +263,7 @@ namespace MXFExport
               Point3d origin = new Point3d( start.X, start.Y, start.Z );
               // ProcessWall must run before CleanupProfile and ExportOpenings. It sets
               // m_to2DMatrix and m_moveToOriginMatrix, which those methods read through
-              // Comuter3DTo2DMatrix.
+              // Compute3DTo2DMatrix.
               if ( ProcessWall( wall, zAxis, ref profile, ref origin, ref wallThickness ) )
               {
                 // The building already carries the level elevation, so the wall origin is stored
@@ -409,7 +409,7 @@ namespace MXFExport
               }
               else
               {
-                compStyle.Name = Resources.MFX_Unkown_Material;
+                compStyle.Name = Resources.MXF_UnknownMaterial;
               }
 
               compStyle.Thickness = width;
@@ -447,7 +447,7 @@ namespace MXFExport
 
           if ( postLevel != null && postLevel.Name == level.Name )
           {
-            double levelThickness = postLevel.Elevation * m_scaleFactor;
+            double levelElevation = postLevel.Elevation * m_scaleFactor;
 
             Options options = new Options();
             // The geometry is moved into the instance's own coordinates, so the min/max extents
@@ -482,7 +482,7 @@ namespace MXFExport
               BuildingFrame bldgFrame = MXFBuilding.Frames.CreateItem();
               // The local max corner, scaled, and the level elevation are handed to the helper
               // that places the frame in the building.
-              MXFExportHelper.CreateFramePosition( post, ref bldgFrame, ref document, max * m_scaleFactor, levelThickness );
+              MXFExportHelper.CreateFramePosition( post, ref bldgFrame, ref document, max * m_scaleFactor, levelElevation );
 
               bldgFrame.FrameRef = frame;
               frame.Cambered = false;
@@ -527,7 +527,7 @@ namespace MXFExport
 
           if ( beamLevel != null && beamLevel.Name == level.Name )
           {
-            double levelThickness = beamLevel.Elevation * m_scaleFactor;
+            double levelElevation = beamLevel.Elevation * m_scaleFactor;
 
             Options options = new Options();
             // Beams are measured in instance-local coordinates, the same way as posts.
@@ -556,7 +556,7 @@ namespace MXFExport
 
               RenviNix.MXF.Frame mxfFrame = MXFDoc.Frames.CreateItem();
               BuildingFrame mxfBldgFrame = MXFBuilding.Frames.CreateItem();
-              MXFExportHelper.CreateFramePosition( beam, ref mxfBldgFrame, ref document, max * m_scaleFactor, levelThickness );
+              MXFExportHelper.CreateFramePosition( beam, ref mxfBldgFrame, ref document, max * m_scaleFactor, levelElevation );
 
               mxfBldgFrame.FrameRef = mxfFrame;
               mxfFrame.Cambered = false;
@@ -653,7 +653,7 @@ namespace MXFExport
     {
       // This uses the wall-plane transform set by the most recent ProcessWall call for this same
       // wall.
-      Matrix4 trans = Comuter3DTo2DMatrix();
+      Matrix4 trans = Compute3DTo2DMatrix();
 
       ArrayList list = (ArrayList)doorsTable[hostWall.UniqueId];
       if ( list != null )
@@ -661,9 +661,9 @@ namespace MXFExport
 
         foreach ( FamilyInstance door in list )
         {
-          Vector4 end = new Vector4( (door.Location as LocationPoint).Point );
-          end = trans.Transform( end );
-          Point2d doorPoint = new Point2d( end.X, end.Y );
+          Vector4 location = new Vector4( (door.Location as LocationPoint).Point );
+          location = trans.Transform( location );
+          Point2d doorPoint = new Point2d( location.X, location.Y );
           float doorX = (float)doorPoint.X;
 
           Door mxfDoor = new Door( document );
@@ -690,14 +690,14 @@ namespace MXFExport
           if ( last > 1 )
           {
             Point2d start = profile[last - 1];
-            Point2d end1 = profile[0];
-            double lineLen = start.DistanceTo( end1 );
+            Point2d end = profile[0];
+            double lineLen = start.DistanceTo( end );
             // An edge is treated as a door's perimeter edge when its length matches the door width
             // and its midpoint X matches the door location X, both within tolDistance. For
             // example, a 0.9 m door at x = 2.0 matches an edge from 1.55 to 2.45.
             if ( AreVeryClose( lineLen, mxfDoor.Width ) )
             {
-              Point2d midPoint = new Point2d( (start.X + end1.X) / 2, (start.Y + end1.Y) / 2 );
+              Point2d midPoint = new Point2d( (start.X + end.X) / 2, (start.Y + end.Y) / 2 );
               if ( AreVeryClose( midPoint.X, doorX ) )
               {
                 profile.RemoveAt( last - 1 );
@@ -710,11 +710,11 @@ namespace MXFExport
           for ( ; i < last; i++ )
           {
             Point2d start = profile[i - 1];
-            Point2d end2 = profile[i];
-            double lineLen = start.DistanceTo( end2 );
+            Point2d end = profile[i];
+            double lineLen = start.DistanceTo( end );
             if ( AreVeryClose( lineLen, mxfDoor.Width ) )
             {
-              Point2d midPoint = new Point2d( (start.X + end2.X) / 2, (start.Y + end2.Y) / 2 );
+              Point2d midPoint = new Point2d( (start.X + end.X) / 2, (start.Y + end.Y) / 2 );
               if ( AreVeryClose( midPoint.X, doorX ) )
               {
                 // The higher index is removed first, so the lower index still points to the
@@ -908,14 +908,14 @@ namespace MXFExport
       // starts near (0,0).
       m_to2DMatrix = WallMatrix( arWall, new Vector4( 0, 0, 0 ) );
       m_moveToOriginMatrix = ToOriginMatrix();
-      Matrix4 trans = Comuter3DTo2DMatrix();
+      Matrix4 trans = Compute3DTo2DMatrix();
 
       AdjustWallOrigin( trans, ref wallOrigin );
 
       m_to2DMatrix = WallMatrix( arWall, new Vector4( (float)wallOrigin.X, (float)wallOrigin.Y, (float)wallOrigin.Z ) );
 
       m_moveToOriginMatrix = ToOriginMatrix();
-      trans = Comuter3DTo2DMatrix();
+      trans = Compute3DTo2DMatrix();
 
       foreach ( List<Edge> face in m_face )
       {
@@ -1057,9 +1057,9 @@ namespace MXFExport
     void SetFacePoints( ref Skin wallSkin )
     {
       Point2d lowLeft = new Point2d( Double.MaxValue, Double.MaxValue );
-      Point2d hiLeft = new Point2d( Double.MinValue, Double.MaxValue );
+      Point2d lowRight = new Point2d( Double.MinValue, Double.MaxValue );
       Point2d hiRight = new Point2d( Double.MinValue, Double.MinValue );
-      Point2d lowRight = new Point2d( Double.MaxValue, Double.MinValue );
+      Point2d hiLeft = new Point2d( Double.MaxValue, Double.MinValue );
       for ( int i = 0; i < wallSkin.FrontFace.Polygon.Count(); i++ )
       {
         Point2d pnt = wallSkin.FrontFace.Polygon.GetItemAt( i );
@@ -1070,10 +1070,10 @@ namespace MXFExport
           lowLeft = pnt;
           wallSkin.FrontFace.LowerStart = pos;
         }
-        if ( (pnt.X > hiLeft.X + tolDistance) ||
-          (Math.Abs( pnt.X - hiLeft.X ) < tolDistance) && pnt.Y < hiLeft.Y )
+        if ( (pnt.X > lowRight.X + tolDistance) ||
+          (Math.Abs( pnt.X - lowRight.X ) < tolDistance) && pnt.Y < lowRight.Y )
         {
-          hiLeft = pnt;
+          lowRight = pnt;
           wallSkin.FrontFace.LowerEnd = pos;
         }
         if ( (pnt.X > hiRight.X + tolDistance) ||
@@ -1082,10 +1082,10 @@ namespace MXFExport
           hiRight = pnt;
           wallSkin.FrontFace.UpperEnd = pos;
         }
-        if ( (pnt.X < lowRight.X - tolDistance) ||
-          (Math.Abs( pnt.X - lowRight.X ) < tolDistance) && pnt.Y > lowRight.Y )
+        if ( (pnt.X < hiLeft.X - tolDistance) ||
+          (Math.Abs( pnt.X - hiLeft.X ) < tolDistance) && pnt.Y > hiLeft.Y )
         {
-          lowRight = pnt;
+          hiLeft = pnt;
           wallSkin.FrontFace.UpperStart = pos;
         }
       }
@@ -1102,7 +1102,7 @@ namespace MXFExport
     /// This maps world points into wall-plane coordinates. It undoes the wall frame, then shifts by
     /// the face's lower-left bound, then scales to metres.
     /// </summary>
-    Matrix4 Comuter3DTo2DMatrix()
+    Matrix4 Compute3DTo2DMatrix()
     {
       return Matrix4.Multiply( Matrix4.Multiply( m_to2DMatrix.Inverse(), m_moveToOriginMatrix.Inverse() ), m_scaleMatrix );
     }
@@ -1409,7 +1409,7 @@ namespace MXFExport
 
     void ExportOpenings( Wall hostWall, RenviNix.MXF.Wall wall )
     {
-      Matrix4 trans = Comuter3DTo2DMatrix();
+      Matrix4 trans = Compute3DTo2DMatrix();
 
       ArrayList list = (ArrayList)doorsTable[hostWall.UniqueId];
       if ( list != null )
@@ -1420,9 +1420,9 @@ namespace MXFExport
           if ( door != null )
           {
 
-            Vector4 end = new Vector4( (door.Location as LocationPoint).Point );
-            end = trans.Transform( end );
-            Point2d doorPoint = new Point2d( end.X, end.Y );
+            Vector4 location = new Vector4( (door.Location as LocationPoint).Point );
+            location = trans.Transform( location );
+            Point2d doorPoint = new Point2d( location.X, location.Y );
             float doorX = (float)doorPoint.X;
 
             Door mxfDoor = new Door( document );
@@ -1466,9 +1466,9 @@ namespace MXFExport
           if ( window != null )
           {
 
-            Vector4 end = new Vector4( (window.Location as LocationPoint).Point );
-            end = trans.Transform( end );
-            Point2d windowPoint = new Point2d( end.X, end.Y );
+            Vector4 location = new Vector4( (window.Location as LocationPoint).Point );
+            location = trans.Transform( location );
+            Point2d windowPoint = new Point2d( location.X, location.Y );
             float windowX = (float)windowPoint.X;
             float windowY = (float)windowPoint.Y;
 
@@ -1672,7 +1672,7 @@ namespace MXFExport
                 }
 
                 // Handle only planar faces
-                PlanarFace largestFace = null;
+                PlanarFace firstFace = null;
                 foreach ( Face face in myFaceArray )
                 {
                   if ( face is PlanarFace )
@@ -1685,9 +1685,9 @@ namespace MXFExport
 
                       // The first qualifying face fixes the normal that is used to offset every
                       // later surface of this solid.
-                      if ( null == largestFace )
+                      if ( null == firstFace )
                       {
-                        largestFace = currFace;
+                        firstFace = currFace;
                       }
 
                       RenviNix.MXF.Surface surface = MXFBuilding.Roofs.CreateItem();
@@ -1734,7 +1734,7 @@ namespace MXFExport
                           // so the surface sits at the core rather than the outer skin. The offset
                           // is in feet and is applied before scaling. Z is made relative to the
                           // level, which the building already carries.
-                          double offset = (largestFace.FaceNormal.Normalize() * coreOffset).Z;
+                          double offset = (firstFace.FaceNormal.Normalize() * coreOffset).Z;
                           surface.Polygon.AddItem( new Point3d( pt.X * m_scaleFactor, pt.Y * m_scaleFactor, (pt.Z - offset - level.Elevation) * m_scaleFactor ) );
                         }
                       }
@@ -1812,14 +1812,14 @@ namespace MXFExport
       // filter elements of the roof or roof soffit categories:
       ElementCategoryFilter filterRoofsCategory = new ElementCategoryFilter( BuiltInCategory.OST_Roofs );
       ElementCategoryFilter filterRoofsSoffitCategory = new ElementCategoryFilter( BuiltInCategory.OST_RoofSoffit );
-      LogicalOrFilter roofCategoryOrCategoryFilter = new LogicalOrFilter( filterRoofsCategory, filterRoofsSoffitCategory );
+      LogicalOrFilter roofOrSoffitCategoryFilter = new LogicalOrFilter( filterRoofsCategory, filterRoofsSoffitCategory );
 
       // exclude element types, keeping only the roof instances:
-      ElementClassFilter familySymbolFilter = new ElementClassFilter( typeof( ElementType ), true );
-      LogicalAndFilter roofTypesFilter = new LogicalAndFilter( roofCategoryOrCategoryFilter, familySymbolFilter );
+      ElementClassFilter notElementTypeFilter = new ElementClassFilter( typeof( ElementType ), true );
+      LogicalAndFilter roofInstancesFilter = new LogicalAndFilter( roofOrSoffitCategoryFilter, notElementTypeFilter );
 
       // return Roofs elements:
-      IList<Element> roofsElements = new FilteredElementCollector( m_doc ).WherePasses( roofTypesFilter ).ToElements();
+      IList<Element> roofsElements = new FilteredElementCollector( m_doc ).WherePasses( roofInstancesFilter ).ToElements();
       return (roofsElements);
     }
 
@@ -1832,10 +1832,10 @@ namespace MXFExport
       ElementCategoryFilter filtercategory = new ElementCategoryFilter( bic );
 
       // instance filter to filter specified category's standard family instances:
-      LogicalAndFilter specifcTypeFilter = new LogicalAndFilter( famInstanceFilter, filtercategory );
+      LogicalAndFilter specificTypeFilter = new LogicalAndFilter( famInstanceFilter, filtercategory );
 
       IList<Element> familyInstancesForACategory = new FilteredElementCollector( m_doc )
-          .WherePasses( specifcTypeFilter ).ToElements();
+          .WherePasses( specificTypeFilter ).ToElements();
       return (familyInstancesForACategory);
     }
 
