@@ -27,7 +27,7 @@ namespace LormeNix.MXFExport
           productNames.Add(product.Name);
         }
 
-        string installPath = "C" + ":\\MXFExport";
+        string installPath = "C:\\MXFExport";
         InstallForm form = new InstallForm();
         form.SetValues(productNames, installPath);
         if (form.ShowDialog() == System.Windows.Forms.DialogResult.OK)
@@ -80,7 +80,7 @@ namespace LormeNix.MXFExport
 
       RevitProduct product = RevitProductUtility.GetAllInstalledRevitProducts()[productIndex];
 
-      revitAddInManifest.SaveAs(product.AllUsersAddInFolder + "\\" + "MXFPanel.addin");
+      revitAddInManifest.SaveAs(product.AllUsersAddInFolder + "\\MXFPanel.addin");
     }
   }
 }

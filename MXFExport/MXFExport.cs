@@ -586,7 +586,6 @@ namespace MXFExport
     private void CreateDoorHash()
     {
       BuiltInCategory bic = BuiltInCategory.OST_Doors;
-      string categoryName = m_commandData.Application.ActiveUIDocument.Document.Settings.Categories[bic].Name;
       foreach ( FamilyInstance door in GetAllStandardFamilyInstancesForACategory( bic ) )
       {
         // Instances without a host or location are left out. Opening placement needs both the
@@ -611,7 +610,6 @@ namespace MXFExport
     private void CreateWindowHash()
     {
       BuiltInCategory bic = BuiltInCategory.OST_Windows;
-      string categoryName = m_commandData.Application.ActiveUIDocument.Document.Settings.Categories[bic].Name;
       foreach ( FamilyInstance window in GetAllStandardFamilyInstancesForACategory( bic ) )
       {
         if ( window != null && window.Host != null && window.Location != null )
@@ -893,8 +891,6 @@ namespace MXFExport
     bool ProcessWall( Wall arWall, Vector4 zAxis, 
       ref List<Point2d> profile, ref Point3d wallOrigin, ref float wallWidth )
     {
-      bool retVal = true;
-
       List<List<Edge>> faces = GetFaces( arWall );
       if ( faces.Count == 0 )
       {
@@ -951,7 +947,7 @@ namespace MXFExport
         wallOrigin = new Point3d( corner.X, corner.Y, corner.Z );
       }
 
-      return retVal;
+      return true;
     }
 
     /// <summary>
@@ -1111,13 +1107,9 @@ namespace MXFExport
     {
       // Only the minimum corner is used, so the face's lower-left bound in wall coordinates lands
       // at the origin.
-      PointF[] bounds = GetFaceBounds();
-      PointF lowLeft = bounds[0];
-      PointF ll = new PointF( lowLeft.X, lowLeft.Y );
+      PointF lowLeft = GetFaceBounds()[0];
 
-      Matrix4 matrix = new Matrix4( new Vector4( ll.X, ll.Y, 0 ) );
-
-      return matrix;
+      return new Matrix4( new Vector4( lowLeft.X, lowLeft.Y, 0 ) );
     }
 
     PointF[] GetFaceBounds()
@@ -1207,9 +1199,7 @@ namespace MXFExport
         zAxis.Normalize();
       }
 
-      Matrix4 trans = new Matrix4( xAxis, yAxis, zAxis, origin );
-
-      return trans;
+      return new Matrix4( xAxis, yAxis, zAxis, origin );
     }
 
     List<List<Edge>> GetFaces( Element elem )
@@ -1525,7 +1515,7 @@ namespace MXFExport
       Vector4 maxs = new Vector4( box.Max );
       maxs = trans.Transform( maxs );
 
-      return (float)(maxs.X - mins.X);
+      return maxs.X - mins.X;
     }
 
     float GetWindowHeight( FamilyInstance window, Matrix4 trans )
@@ -1536,7 +1526,7 @@ namespace MXFExport
       Vector4 maxs = new Vector4( box.Max );
       maxs = trans.Transform( maxs );
 
-      return (float)(maxs.Y - mins.Y);
+      return maxs.Y - mins.Y;
     }
 
     static ViewPlan GetPlanform2DView( Element door )
@@ -1654,7 +1644,7 @@ namespace MXFExport
                   // In this fallback, only the second half of the faces with a nonzero normal Z is
                   // kept, in the order the solid lists them. For example, with 6 such faces the
                   // last 3 are kept.
-                  int count = (int)(verticalFaces.Size / 2);
+                  int count = verticalFaces.Size / 2;
                   int index = 0;
                   foreach ( Face face in verticalFaces )
                   {
@@ -1960,7 +1950,7 @@ namespace MXFExport
       SetFacePoints( ref wallSkin );
 
       wallSkin.FrontFace.Z = 0;
-      wallSkin.Thickness = 0.5f * m_scaleFactor;
+      wallSkin.Thickness = wallThickness;
       wallSkin.BackFace.Z = wallSkin.Thickness;
 
 
